@@ -1,0 +1,9 @@
+using System;
+
+namespace Cyrotor.Interfaces
+{
+    public interface ISetPropertyValue
+    {
+        void SetPropertyValue(string propertyName, Object value);
+    }
+}

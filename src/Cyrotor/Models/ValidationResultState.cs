@@ -1,0 +1,8 @@
+namespace Cyrotor.Models
+{
+    public enum ValidationResultState
+    {
+        Add,
+        Update
+    }
+}

@@ -1,0 +1,8 @@
+namespace Cyrotor.Services
+{
+    public interface INetworkConnection
+    {
+        bool IsConnected { get; }
+        void CheckNetworkConnection();
+    }
+}
