@@ -1,5 +1,4 @@
 using Prism.Mvvm;
-using Prism.Logging;
 
 namespace Cyrotor.ViewModels {
     // Supports change tracking

@@ -3,7 +3,6 @@ using System;
 using Prism.Mvvm;
 using Prism.Navigation;
 using Prism.Events;
-using Prism.Logging;
 using Prism.Services;
 
 namespace Cyrotor.ViewModels {

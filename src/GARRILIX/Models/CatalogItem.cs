@@ -1,13 +1,14 @@
 namespace GARRILIX.Models
 {
-    public enum CatalogCategory
+    public enum CatalogItemCategoryEnum
     {
         Material = 1,
         Labor = 2,
         Equipment = 3,
         Rental = 4,
         Sub = 5,
-        MiscFee = 6
+        MiscFee = 6,
+        Operation = 7
     }
 
     public enum PaymentType

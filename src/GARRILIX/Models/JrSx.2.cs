@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Plugin.Geolocator;
-using Cyrotor.Extension;
+using Cyrotor.Extensions;
 using Cyrotor.Models;
 using SQLite;
 using GARRILIX.ViewModels;

@@ -1,7 +1,6 @@
 using Prism;
 using Prism.Ioc;
 using Prism.Unity;
-using Prism.Unity.Ioc;
 using Cyrotor.Models;
 using System;
 using System.Linq;
