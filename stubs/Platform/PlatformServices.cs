@@ -150,5 +150,24 @@ namespace GARRILIX.Platform
             DependencyService.Register<INetworkConnection, Services.NetworkConnection>();
             Dialogs.Init();
         }
+
+        /// <summary>
+        /// Starts the app as the platform does, taking each page on screen as it is shown (a page
+        /// shows its alerts and action sheets only once it is on screen).
+        /// </summary>
+        public static void Start(Application app)
+        {
+            app.DescendantAdded += (s, e) => { if (e.Element is Page page) page.IsPlatformEnabled = true; };
+            app.ModalPushing += (s, e) => OnScreen(e.Modal);
+            app.SendStart();
+        }
+
+        static void OnScreen(Page page)
+        {
+            page.IsPlatformEnabled = true;
+            if (page is NavigationPage navigationPage)
+                foreach (Page child in navigationPage.Navigation.NavigationStack)
+                    OnScreen(child);
+        }
     }
 }

@@ -15,7 +15,7 @@ namespace GARRILIX.Platform
         {
             HostPlatform.Init();
             var app = new App();
-            app.SendStart();
+            HostPlatform.Start(app);
             WaitUntilIdle(TimeSpan.FromSeconds(30));
             Console.WriteLine(Describe(app));
             Console.In.ReadLine();

@@ -79,7 +79,7 @@ namespace GARRILIX.Tests
             HostPlatform.Init();
             lock (Dialogs.Shown) Dialogs.Shown.Clear();
             App = new App();
-            App.SendStart();
+            HostPlatform.Start(App);
             Assert(Until(() => Top is Views.SSListPage && Idle), "SSListPage was not shown");
             return this;
         }
