@@ -128,6 +128,7 @@ namespace GARRILIX.Tests
 
         public void Dispose()
         {
+            App?.SendSleep();
             _api?.StopAsync().Wait();
         }
     }
