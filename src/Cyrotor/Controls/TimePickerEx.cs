@@ -94,9 +94,8 @@ namespace Cyrotor.Controls
             // picker and label in step.
             if (propertyName == TimeValueProperty.PropertyName)
             {
-                _timePicker.Time = TimeValue;
-
-                // For example, the default MinValue shows "------"; any other time shows the
+                // For example, the default MinValue shows "------" and leaves the picker as it is
+                // (MinValue is no time of day); any other time goes to the picker and shows the
                 // helper's formatted text.
                 if (TimeValue == TimeSpan.MinValue)
                 {
@@ -104,6 +103,7 @@ namespace Cyrotor.Controls
                 }
                 else
                 {
+                    _timePicker.Time = TimeValue;
                     _timeLabelEx.Text = DateTimeUtils.TimeSpanToTimeString(TimeValue);
                 }
             }

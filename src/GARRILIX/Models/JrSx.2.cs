@@ -430,7 +430,7 @@ namespace GARRILIX.Models
 
             if (propertyName == "Qty")
             {
-                this.Qty = (Decimal)value;
+                this.Qty = Convert.ToDecimal(value);
             }
         }
     }
