@@ -249,6 +249,7 @@ namespace GARRILIX.Tests
             PickFacility(device, "North Salt Dome");
             Assert.Equal(1, materials.Single().IxFacilityID);
             Assert.Equal("Material @ North Salt Dome", vm.MaterialHeader);
+            Assert.Contains(TestDevice.Descendants(device.Find<GridEntryForm>("MaterialForm")).OfType<LabelEx>(), l => l.Text == "Material @ North Salt Dome");
         }
 
         [Fact]

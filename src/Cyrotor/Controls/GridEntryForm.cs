@@ -148,7 +148,6 @@ namespace Cyrotor.Controls
         static void OnFormHeaderTextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (GridEntryForm)bindable;
-            control.FormHeaderText = (string)newValue;
             control._headerLabel.Text = control.FormHeaderText;
         }
 
@@ -172,7 +171,6 @@ namespace Cyrotor.Controls
         static void OnFormHeaderTextColorPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             var control = (GridEntryForm)bindable;
-            control.FormHeaderTextColor = (Color)newValue;
             control._headerLabel.TextColor = control.FormHeaderTextColor;
         }
 
