@@ -27,13 +27,19 @@ namespace GARRILIX.Tests
             Assert.Equal(Color.FromHex("#02557A"), status.TextColor);
         }
 
+        /// <summary>Report 2, open, shown first; report 1, submitted.</summary>
+        static TestDevice StartWithOpenAndSubmittedReports()
+        {
+            var device = new TestDevice();
+            device.SeedReport(1, DateTime.Now.AddHours(-2), AppSettings._JrSxSubmitted);
+            device.SeedReport(2, DateTime.Now.AddHours(-1), AppSettings._JrSxOpen);
+            return device.Start();
+        }
+
         [Fact]
         public void TappingAReportOpensItsMenuEnabledPerStatus()
         {
-            using var device = new TestDevice();
-            device.SeedReport(1, DateTime.Now.AddHours(-2), AppSettings._JrSxSubmitted);
-            device.SeedReport(2, DateTime.Now.AddHours(-1), AppSettings._JrSxOpen);
-            device.Start();
+            using var device = StartWithOpenAndSubmittedReports();
             var vm = device.Vm<SSListPageViewModel>();
             var listView = device.Find<ListView>("JrSxListView");
 
@@ -53,10 +59,7 @@ namespace GARRILIX.Tests
         [Fact]
         public void RemoveDeletesAnOpenReportEverywhereButNotASubmittedOne()
         {
-            using var device = new TestDevice();
-            device.SeedReport(1, DateTime.Now.AddHours(-2), AppSettings._JrSxSubmitted);
-            device.SeedReport(2, DateTime.Now.AddHours(-1), AppSettings._JrSxOpen);
-            device.Start();
+            using var device = StartWithOpenAndSubmittedReports();
             var vm = device.Vm<SSListPageViewModel>();
             var listView = device.Find<ListView>("JrSxListView");
 
