@@ -94,7 +94,11 @@ namespace GARRILIX.Platform
             .Where(f => typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(page) != null).ToDictionary(f => f.GetValue(page), f => f.Name);
 
         /// <summary>The entries shown that have no name (the cells of a grid), called #1, #2... in order.</summary>
-        static List<Element> Unnamed(Page page) => Shown(page).Where(e => e is InputView && !Names(page).ContainsKey(e)).ToList();
+        static List<Element> Unnamed(Page page)
+        {
+            var names = Names(page);
+            return Shown(page).Where(e => e is InputView && !names.ContainsKey(e)).ToList();
+        }
 
         /// <summary>The page stack shown, then the texts of the page on top, inputs as NAME=value.</summary>
         public static string Describe(Application app)

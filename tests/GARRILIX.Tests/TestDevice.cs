@@ -37,15 +37,16 @@ namespace GARRILIX.Tests
                 _api.StartAsync().Wait();
                 RoutePrefix = _api.Urls.First() + "/api/";
             }
-            int user = subcontractor ? SubUserID : PrimeUserID;
-            WriteSettings(("RoutePrefix", RoutePrefix), ("UserID", user), ("UserXoID", subcontractor ? 3001 : 1),
-                ("UserXoTypeID", subcontractor ? 3 : 1), ("UserName", subcontractor ? "Sam Sub Plowing" : "Pat Field"));
-        }
-
-        void WriteSettings(params (string Key, object Value)[] settings)
-        {
-            File.WriteAllText(Path.Combine(Storage, PropertiesDeserializer.FileName), "{" + string.Join(",", settings.Select(s =>
-                $"\"{s.Key}\": {{ \"Type\": \"{s.Value.GetType().FullName}\", \"Value\": {Newtonsoft.Json.JsonConvert.SerializeObject(s.Value)} }}")) + "}");
+            // The device's saved settings, written as the platform stand-in keeps them.
+            HostPlatform.Init();
+            new PropertiesDeserializer().SerializePropertiesAsync(new Dictionary<string, object>
+            {
+                ["RoutePrefix"] = RoutePrefix,
+                ["UserID"] = subcontractor ? SubUserID : PrimeUserID,
+                ["UserXoID"] = subcontractor ? 3001 : 1,
+                ["UserXoTypeID"] = subcontractor ? 3 : 1,
+                ["UserName"] = subcontractor ? "Sam Sub Plowing" : "Pat Field",
+            }).Wait();
         }
 
         public SQLiteConnection Db() => new SQLiteConnection(Path.Combine(Storage, Cyrotor.Services.DbService._dbFilename));
