@@ -1,5 +1,6 @@
 // Stand-in for the Plugin.Geolocator GPS device plug-in: a device with no fix of its own. It
-// answers with the position it was last given (Report) and passes on errors (ReportError).
+// answers with the position it was last given (Report), times out while it has none (at first,
+// or after LoseFix), and passes on errors (ReportError).
 using System;
 using System.Threading.Tasks;
 using Plugin.Geolocator.Abstractions;
@@ -52,7 +53,8 @@ namespace Plugin.Geolocator
         public event EventHandler<PositionErrorEventArgs> PositionError;
         public bool IsListening { get; private set; }
 
-        public Task<Position> GetPositionAsync(TimeSpan? timeout = null) => Task.FromResult(_last);
+        public Task<Position> GetPositionAsync(TimeSpan? timeout = null) =>
+            _last == null ? Task.FromException<Position>(new TaskCanceledException("No position within the timeout")) : Task.FromResult(_last);
 
         public Task<bool> StartListeningAsync(TimeSpan minimumTime, double minimumDistance)
         {
@@ -73,6 +75,9 @@ namespace Plugin.Geolocator
             if (IsListening)
                 PositionChanged?.Invoke(this, new PositionEventArgs(_last));
         }
+
+        /// <summary>The device loses its fix; a position request then times out.</summary>
+        public void LoseFix() => _last = null;
 
         public void ReportError(GeolocationError error)
         {

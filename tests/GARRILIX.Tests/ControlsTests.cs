@@ -83,6 +83,9 @@ namespace GARRILIX.Tests
 
             Cells<Entry>(form)[0].Text = "1.5";
             Assert.Equal(1.5M, items[0].Qty);
+            Assert.All(Cells<Entry>(form), entry => Assert.Same(Keyboard.Numeric, entry.Keyboard));
+            Cells<Entry>(form)[0].Text = "1.5x";
+            Assert.Equal(Color.Red, Cells<Entry>(form)[0].TextColor);
 
             items.Add(new JrSxMaterial { CatalogItem = "Sand" });
             Assert.Equal(4, Cells<Entry>(form).Count);
@@ -100,7 +103,7 @@ namespace GARRILIX.Tests
         public void GridEntryFormHandsDeleteAndHeaderTapsToItsCommands()
         {
             var items = new ObservableCollection<JrSxMaterial> { new JrSxMaterial { CatalogItem = "Rock Salt" }, new JrSxMaterial { CatalogItem = "Ice Melt" } };
-            string header = null;
+            string header = null, completed = null;
             var form = new GridEntryForm
             {
                 GridEntryColumnDefinitions = Columns,
@@ -109,6 +112,7 @@ namespace GARRILIX.Tests
                 ItemDeletedCommand = new DelegateCommand<JrSxMaterial>(item => items.Remove(item), item => item.CatalogItem != "Ice Melt"),
                 HeaderTappedCommand = new Command<string>(text => header = text),
             };
+            form.SetBinding(GridEntryForm.CompletionCommandProperty, new Binding(".", source: new Command<string>(text => completed = text)));
             var buttons = TestDevice.Descendants(form).OfType<LabelEx>().ToList();
 
             TestDevice.Tap(buttons.Single(b => b.CommandParameter == items[1]));
@@ -119,6 +123,13 @@ namespace GARRILIX.Tests
 
             TestDevice.Tap(buttons.First(b => b.Text == "Material @ Tap to Select Facility"));
             Assert.Equal("Material @ Tap to Select Facility", header);
+
+            form.IsRevealed = true;
+            var ok = buttons.Single(b => b.Text == "\uF00C");
+            Assert.True(ok.IsVisible && ((View)ok.Parent).IsVisible);
+            TestDevice.Tap(ok);
+            Assert.Equal("OK", completed);
+            Assert.False(form.IsVisible);
         }
     }
 }

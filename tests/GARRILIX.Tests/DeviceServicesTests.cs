@@ -65,6 +65,15 @@ namespace GARRILIX.Tests
             Assert.Equal(47.0, GeoService.CurrentPosition.Latitude);
             GeoService.Pause();
             GeoService.Pause();
+
+            // Without a fix the first request times out; tracking starts all the same.
+            device.LoseFix();
+            GeoService.Initialize();
+            Assert.True(device.IsListening);
+            Assert.StartsWith("Geolocation GetPositionAsync", GeoService.MostRecentError);
+            device.Report(48.0, -96.0);
+            Assert.Equal(48.0, GeoService.CurrentPosition.Latitude);
+            GeoService.Pause();
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Cyrotor.Extensions;
 using Cyrotor.Helpers;
@@ -76,6 +77,20 @@ namespace GARRILIX.Tests
             Assert.Equal(new TimeSpan(14, 7, 0), DateTimeUtils.TimeFromDateTime(when));
             Assert.Equal(new DateTime(2026, 12, 18), DateTimeUtils.DateFromDateTime(when));
             Assert.Equal(new DateTime(2026, 12, 18, 6, 45, 0), DateTimeUtils.DateFromDateAndTime(when, new TimeSpan(6, 45, 30)));
+
+            // A device whose culture counts years in another calendar still gives the database Gregorian dates.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal("20261218140709", DateTimeUtils.DateTimeStampText(when));
+                Assert.Equal("'2026-12-18'", DateTimeUtils.DbDateFormat(when));
+                Assert.Equal("'2026-12-18 14:07:09'", DateTimeUtils.DbDateTimeFormat(when));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

@@ -72,7 +72,7 @@ namespace GARRILIX.Tests
         }
 
         [Fact]
-        public async Task RestErrorStatusesThrowButDeleteAnswersAnyway()
+        public async Task RestErrorStatusesThrow()
         {
             using var listener = new Listener();
             RestService.RoutePrefix = listener.Prefix;
@@ -83,7 +83,7 @@ namespace GARRILIX.Tests
             Assert.Equal("PutByRouteREST failed - Not Found", (await Assert.ThrowsAsync<Exception>(() => RestService.PutByRouteREST("missing", 1))).Message);
             Assert.Equal("UploadFileREST failed - Not Found", (await Assert.ThrowsAsync<Exception>(() =>
                 RestService.UploadFileREST("missing", new RestService.FileXferData { Filename = "a.txt" }, new MemoryStream()))).Message);
-            Assert.Equal("answer to DELETE", await RestService.DeleteREST("missing"));
+            Assert.Equal("DeleteREST failed - Not Found", (await Assert.ThrowsAsync<Exception>(() => RestService.DeleteREST("missing"))).Message);
         }
 
         [Fact]
@@ -125,6 +125,9 @@ namespace GARRILIX.Tests
             Assert.False(down.result);
             Assert.True(down.hasNetworkConnectivity);
             Assert.StartsWith(ConCheck.MSG_NET_CHECK_TIMED_OUT + "\r\n", down.msg);
+            // An address given to the check is the one checked.
+            Assert.True((await ConCheck.DoFullConnectivityCheckAsync(TestDevice.PrimeUserID, device.RoutePrefix)).result);
+            Assert.Equal(ConCheck.MSG_BAD_SERVER_ADDRESS, (await ConCheck.DoFullConnectivityCheckAsync(TestDevice.PrimeUserID, device.RoutePrefix.TrimEnd('/'))).msg);
 
             DependencyService.Register<INetworkConnection, Offline>();
             try
@@ -161,6 +164,7 @@ namespace GARRILIX.Tests
         public async Task LogEntriesAreSubmittedOnceWithTheSubmitContext()
         {
             using var device = new TestDevice();
+            Logger._logEntries.Clear(); // else the start sends what earlier tests logged
             device.Start();
             Logger._logEntries.Clear();
             Logger.BeginContext("SSListPage<.>- Auto 1");

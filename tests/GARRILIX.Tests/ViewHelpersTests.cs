@@ -48,6 +48,7 @@ namespace GARRILIX.Tests
 
             var stringToBoolean = new StringToBooleanConverter();
             Assert.Equal(new object[] { true, true, true, false }, new[] { "Yes", "OK", "TRUE", "no" }.Select(s => stringToBoolean.Convert(s, null, null, Culture)));
+            Assert.Equal(false, stringToBoolean.Convert(null, null, null, Culture));
             Assert.Equal("false", stringToBoolean.ConvertBack(false, null, null, Culture));
 
             var negation = new BooleanNegationConverter();

@@ -88,7 +88,7 @@ namespace Cyrotor.Controls
                 Command = new Command(HeaderTapped),
             };
 
-            // Both buttons start hidden and appear only once the CompletionCommand setter runs.
+            // Both buttons start hidden and appear only once a CompletionCommand is set.
             _okButton = new LabelEx() { Style = (Style)Xamarin.Forms.Application.Current.Resources["LabelImageLargeStyle"], Text = "\uF00C", Command = new Command(OkTapped),IsVisible = false };
             _cancelButton = new LabelEx() { Style = (Style)Xamarin.Forms.Application.Current.Resources["LabelImageLargeStyle"], Text = "\uF00D", Command = new Command(CancelTapped),IsVisible = false };
 
@@ -313,25 +313,27 @@ namespace Cyrotor.Controls
             propertyName: "CompletionCommand",
             returnType: typeof(ICommand),
             declaringType: typeof(GridEntryForm),
-            defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
+            defaultValue: null, defaultBindingMode: BindingMode.TwoWay,
+            propertyChanged: OnCompletionCommandPropertyChanged);
 
-        /// <summary>
-        /// The OK and cancel buttons appear only when this CLR setter runs. A value that a binding
-        /// sets through SetValue does not run this code, so the buttons stay hidden.
-        /// </summary>
         public ICommand CompletionCommand
         {
             get { return GetValue(CompletionCommandProperty) as ICommand; }
-            set
+            set { SetValue(CompletionCommandProperty, value); }
+        }
+
+        /// <summary>
+        /// The OK and cancel buttons appear once a command is set, by this setter or by a binding.
+        /// </summary>
+        static void OnCompletionCommandPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            var control = (GridEntryForm)bindable;
+            // _slCompletionBtns is null only before CreateForm has run.
+            if (control.CompletionCommand != null && control._slCompletionBtns != null)
             {
-                SetValue(CompletionCommandProperty, value);
-                // _slCompletionBtns is null only before CreateForm has run.
-                if (CompletionCommand != null && _slCompletionBtns != null)
-                {
-                    _slCompletionBtns.IsVisible = true;
-                    _cancelButton.IsVisible = true;
-                    _okButton.IsVisible = true;
-                }
+                control._slCompletionBtns.IsVisible = true;
+                control._cancelButton.IsVisible = true;
+                control._okButton.IsVisible = true;
             }
         }
 
@@ -522,7 +524,7 @@ namespace Cyrotor.Controls
                             VerticalOptions = LayoutOptions.Center,
                             FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Entry)),
                         };
-                        if (columnDef.Type == GridEntryColumnType.IntegerEdit || columnDef.Type == GridEntryColumnType.DecimalEdit)
+                        if (columnDef.Type.HasFlag(GridEntryColumnType.IntegerEdit) || columnDef.Type.HasFlag(GridEntryColumnType.DecimalEdit))
                         {
                             entry.Keyboard = Keyboard.Numeric;
                             entry.Behaviors.Add(new NumericValidationBehavior());

@@ -8,7 +8,7 @@ namespace Cyrotor.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-			var strValue = value.ToString().ToLower();
+			var strValue = value?.ToString().ToLower();
 			if (strValue == "true" || strValue == "yes" || strValue == "ok")
 			{
 				return true;

@@ -32,7 +32,7 @@ namespace Cyrotor.Helpers
 
         {
 
-            return (string.Format("{0:yyyyMMddHHmmss}", dt));
+            return (string.Format(CultureInfo.InvariantCulture, "{0:yyyyMMddHHmmss}", dt));
 
         }
 
@@ -114,7 +114,7 @@ namespace Cyrotor.Helpers
 
         {
 
-            return "'" + dt.ToString("yyyy-MM-dd") + "'";
+            return "'" + dt.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "'";
 
         }
 
@@ -132,7 +132,7 @@ namespace Cyrotor.Helpers
 
         {
 
-            return "'" + dt.ToString("yyyy-MM-dd HH:mm:ss") + "'";
+            return "'" + dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
         }
 
     }

@@ -29,13 +29,13 @@ namespace Cyrotor.Services {
 				cc.msg = ConCheck.MSG_NOT_CONNECTED;
 				cc.hasNetworkConnectivity = false;
 			}
-			else if (!RestService.RoutePrefix.EndsWith(apiSuffix)) {
+			else if (!cc.api.EndsWith(apiSuffix)) {
 				cc.msg = ConCheck.MSG_BAD_SERVER_ADDRESS;
 			}
 			else {
 				RestResponse rsp = new RestResponse();
 				try {
-					rsp = await RestService.GetJsonREST(string.Format("CIS_Sys/Check/{0}", userID));
+					rsp = await RestService.GetJsonREST(string.Format("CIS_Sys/Check/{0}", userID), cc.api);
 				}
 				catch (System.Exception ex) {
 					cc.result = false;

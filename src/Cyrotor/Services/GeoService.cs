@@ -19,11 +19,17 @@ namespace Cyrotor.Services {
 
             IGeolocator geoLocator = CrossGeolocator.Current;
             try {
-                // Attempt to get current position
+                // Attempt to get current position; without one, tracking still starts below
 
                 TimeSpan geoReqTimeout = new TimeSpan(0, 0, 0, 10);
 
-                CurrentPosition = await geoLocator.GetPositionAsync(geoReqTimeout);
+                try {
+                    CurrentPosition = await geoLocator.GetPositionAsync(geoReqTimeout);
+                }
+                catch (Exception ex) {
+                    MostRecentError = "Geolocation GetPositionAsync in GeoLocationServicesInit " + ex.Message;
+                    Logger.LogError(MostRecentError);
+                }
                 if (CurrentPosition != null)
                     MostRecentPositionText = string.Format("{0} Lat: {1} Long: {2}", CurrentPosition.Timestamp, CurrentPosition.Latitude, CurrentPosition.Longitude);
 

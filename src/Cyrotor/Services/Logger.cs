@@ -57,7 +57,7 @@ namespace Cyrotor.Services {
 
             string message = "";
             lock (locker) {
-                if (!String.IsNullOrEmpty(_context)) {
+                if (!String.IsNullOrEmpty(context)) {
                     foreach (CIS_LogEntry entry in _logContextList) {
                         if (context == entry.Context)
                             message = message + "\r\n" + entry.EntryText;
@@ -116,7 +116,7 @@ namespace Cyrotor.Services {
 
                 _logEntries.Add(le);
                 if (!String.IsNullOrEmpty(_context))
-                    _logContextList.Add(le);
+                    _logContextList.Add(new CIS_LogEntry { Context = le.Context, EntryCode = le.EntryCode, EntryText = le.EntryText });
 
                 _addingEntry = false;
 

@@ -36,7 +36,7 @@ namespace Cyrotor.Services {
         public static async Task<string> GetREST(string route, string routePrefix = "") {
 
             try {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 if (routePrefix == "")
                     routePrefix = RoutePrefix;
 
@@ -68,14 +68,14 @@ namespace Cyrotor.Services {
             }
         }
 
-        public static async Task<RestResponse> GetJsonREST(string route) {
+        public static async Task<RestResponse> GetJsonREST(string route, string routePrefix = "") {
             RestResponse rr = new RestResponse();
             string jsonResult = "";
 
             HttpClient httpClient = new HttpClient();
 
             try {
-                httpClient.BaseAddress = new Uri(RoutePrefix);
+                httpClient.BaseAddress = new Uri(routePrefix == "" ? RoutePrefix : routePrefix);
 
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 httpClient.Timeout = TimeSpan.FromSeconds(RestServiceTimeout);
@@ -108,7 +108,7 @@ namespace Cyrotor.Services {
 
         public static async Task<string> PostByRouteREST(string route, object obj) {
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.BaseAddress = new Uri(RoutePrefix);
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             httpClient.Timeout = TimeSpan.FromSeconds(RestServiceTimeout);
@@ -132,7 +132,7 @@ namespace Cyrotor.Services {
 
         public static async Task<string> UploadFileREST(string route, FileXferData fxd, Stream stream) {
 
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.BaseAddress = new Uri(RoutePrefix);
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
 
@@ -158,7 +158,7 @@ namespace Cyrotor.Services {
         public static async Task<string> PutByRouteREST(string route, object obj) {
 
             try { // do not catch exceptions here - let them be passed on
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.BaseAddress = new Uri(RoutePrefix);
                 httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                 httpClient.Timeout = TimeSpan.FromSeconds(RestServiceTimeout);
@@ -189,7 +189,7 @@ namespace Cyrotor.Services {
         }
 
         public static async Task<string> DeleteREST(string route) {
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             httpClient.BaseAddress = new Uri(RoutePrefix);
             httpClient.Timeout = TimeSpan.FromSeconds(RestServiceTimeout);
 
@@ -198,6 +198,8 @@ namespace Cyrotor.Services {
 
             httpClient.Dispose();
 
+            if (!response.IsSuccessStatusCode)
+                throw new Exception("DeleteREST failed - " + response.ReasonPhrase);
 
             return rspText;
         }
