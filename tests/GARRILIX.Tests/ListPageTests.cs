@@ -10,17 +10,19 @@ namespace GARRILIX.Tests
     public class ListPageTests
     {
         [Fact]
-        public void StartShowsSavedReportsNewestFirstAndPurgesStaleOnes()
+        public void StartShowsSavedReportsNewestFirstAndPurgesStaleSubmittedOnes()
         {
             using var device = new TestDevice();
             device.SeedReport(1, DateTime.Now.AddDays(-1), AppSettings._JrSxSubmitted);
             device.SeedReport(2, DateTime.Now.AddHours(-1), AppSettings._JrSxOpen);
-            device.SeedReport(3, DateTime.Now.AddDays(-5), AppSettings._JrSxOpen);
+            device.SeedReport(3, DateTime.Now.AddDays(-5), AppSettings._JrSxSubmitted);
+            device.SeedReport(4, DateTime.Now.AddDays(-6), AppSettings._JrSxOpen);
             device.Start();
 
             var list = device.Vm<SSListPageViewModel>().JrSxList;
-            Assert.Equal(new long[] { 2, 1 }, list.Select(j => j.LocalJrID));
+            Assert.Equal(new long[] { 2, 1, 4 }, list.Select(j => j.LocalJrID));
             Assert.Equal(0, device.RowsOf(3));
+            Assert.Equal(7, device.RowsOf(4));
             var rows = device.Find<ListView>("JrSxListView").TemplatedItems;
             var status = TestDevice.Descendants(((ViewCell)rows[1]).View).OfType<Label>().Last();
             Assert.Equal("Submitted", status.Text);
@@ -68,6 +70,8 @@ namespace GARRILIX.Tests
             Assert.True(TestDevice.Until(() => vm.JrSxList.Count == 1));
             Assert.False(vm.ShowContextMenu);
             Assert.Equal(0, device.RowsOf(2));
+            Assert.Null(vm.ActiveJrSx);
+            Assert.False(vm.ViewJrSxCommand.CanExecute());
 
             listView.NotifyRowTapped(0, null);
             device.ButtonsIn("ContextMenu")[1].SendClicked();

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Cyrotor.Services;
 using Cyrotor.Controls;
 using GARRILIX.Models;
 using GARRILIX.Platform;
@@ -31,7 +33,7 @@ namespace GARRILIX.Tests
         }
 
         [Fact]
-        public void AddOpensANewReportForThePickedSite()
+        public async Task AddOpensANewReportForThePickedSite()
         {
             using var device = new TestDevice();
             device.Start();
@@ -42,6 +44,13 @@ namespace GARRILIX.Tests
             Assert.Equal(new[] { "Snow Plowing" }, vm.ServicesList.Select(s => s.Service));
             Assert.Equal(st.Tap_to_Select, device.Find<LabelEx>("PerformedByLabel").Text);
             Assert.Equal(2, vm.FacilityList.Count);
+
+            // A refresh that fails keeps the sites already cached.
+            RestService.RoutePrefix = "http://127.0.0.1:9/api/";
+            await Assert.ThrowsAnyAsync<Exception>(() => ContractSitesRepository.RefreshContractSitesAsync());
+            Assert.Equal(2, (await ContractSitesRepository.GetContractSitesAsync()).Count);
+            using var db = device.Db();
+            Assert.Equal(2, db.Table<ContractSite>().Count());
         }
     
         /// <summary>Maple Plaza, Snow Plowing, Plow with truck, by Alex Driver from 7:00 to 9:45, materials at North Salt Dome.</summary>
@@ -102,6 +111,7 @@ namespace GARRILIX.Tests
             PickService(device, "Snow Plowing");
             Assert.True(device.Find<Picker>("ResolvedServicePicker").IsVisible);
             Assert.Equal(50011, vm.SelectedResolvedService.CtxID);
+            Assert.Equal("Ice Melt", ContractServiceResourceRepository.GetContractServiceResourceAsync(50011, 102).Result.CatalogItem);
             var pd = vm.JrSxPerformanceDetails;
             Assert.Equal(new[] { 201, 202 }, pd.TimesheetItems.Select(t => t.CatalogItemID));
             Assert.Equal(new[] { "Rock Salt", "Ice Melt" }, pd.MaterialItems.Select(m => m.CatalogItem));
@@ -130,6 +140,12 @@ namespace GARRILIX.Tests
             Assert.Equal(72M, sub.SubRxRate);
             Assert.Equal(802, vm.JrSxPerformanceDetails.JrSxSvc.ServicePoID);
             Assert.Equal("Subcontract Plowing", device.Find<LabelEx>("OperationLabel").Text);
+            using (var db = device.Db())
+            {
+                // Another subcontractor's POs on the same contract are not kept.
+                var other = db.Table<ContractServiceResource>().Single(r => r.CtxID == 50022);
+                Assert.Equal((0, 0), (other.CtxPoID, other.RxPoID));
+            }
 
             device.Find<TimePickerEx>("StartTimePicker").TimeValue = new TimeSpan(6, 0, 0);
             device.Find<TimePickerEx>("StopTimePicker").TimeValue = new TimeSpan(8, 30, 0);

@@ -129,7 +129,7 @@ namespace GARRILIX.Models
                         r.CtxPoItemID = 0;
                         r.CtxPoUnitcost = 0.0m;
                     }
-                    else if (r.RxPoXoID != App.AS.UserXoID)
+                    if (r.RxPoXoID != App.AS.UserXoID)
                     {
                         r.RxPoXoID = 0;
                         r.RxPoID = 0;
@@ -170,7 +170,7 @@ namespace GARRILIX.Models
                 else
                     await RefreshContractServiceResourcesForUserAsync();
             }
-            return ListAllResources.FirstOrDefault(x => x.CtxID == ctxID);
+            return ListAllResources.FirstOrDefault(x => x.CtxID == ctxID && x.CatalogItemID == catalogItemID);
         }
 
         public static async Task<System.Collections.Generic.List<IxFacilities>> GetContractServiceResourceFacilitiesAsync()

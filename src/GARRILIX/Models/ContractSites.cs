@@ -89,14 +89,18 @@ namespace GARRILIX.Models
         }
         public static async Task<System.Collections.Generic.List<ContractSite>> RefreshContractSitesAsync()
         {
-            ListContractSite.Clear();
-            await ContractSiteDB.DeleteContractSitesAsync();
+            System.Collections.Generic.List<ContractSite> listContractSite;
             if (App.AS.UserIsSubcontractor)
-                ListContractSite = await ContractSiteAPI.RetrieveContractSiteForSubAsync(App.AS.UserID);
+                listContractSite = await ContractSiteAPI.RetrieveContractSiteForSubAsync(App.AS.UserID);
             else
-                ListContractSite = await ContractSiteAPI.RetrieveContractSiteForUserAsync(App.AS.UserID);
-            if (ListContractSite.Count > 0)
+                listContractSite = await ContractSiteAPI.RetrieveContractSiteForUserAsync(App.AS.UserID);
+            if (listContractSite.Count > 0)
+            {
+                ListContractSite.Clear();
+                await ContractSiteDB.DeleteContractSitesAsync();
+                ListContractSite = listContractSite;
                 await ContractSiteDB.InsertContractSitesAsync(ListContractSite);
+            }
             return ListContractSite;
         }
     }

@@ -34,7 +34,9 @@ namespace GARRILIX.Models
             List<JrSx> purgeItems = new List<JrSx>();
             foreach (JrSx jrSx in _gJrSxL.JrSxList)
             {
-                if (jrSx.StartDate < staleDate)
+                // Only reports the API already has are purged; unsubmitted work stays.
+                if (jrSx.StartDate < staleDate
+                    && (jrSx.LocalStatusID == AppSettings._JrSxSubmitted || jrSx.LocalStatusID == AppSettings._JrSxAccepted))
                 {
                     purgeItems.Add(jrSx);
                 }

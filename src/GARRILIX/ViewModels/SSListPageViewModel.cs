@@ -140,6 +140,7 @@ namespace GARRILIX.ViewModels
         private async void ExecuteRemoveJrSx()
         {
             await JrSxRepository.RemoveJrSxAsync(ActiveJrSx);
+            ActiveJrSx = null;
         }
         private bool CanRemoveJrSx()
         {

@@ -608,6 +608,10 @@ namespace GARRILIX.ViewModels
                 }
                 PersistResult pr = new PersistResult();
                 await JrSxRepository.PersistAsync(JrSxPerformanceDetails, pr);
+                if (!pr._success)
+                {
+                    throw new Exception("PersistAsync failed");
+                }
                 await JrSxRepository.SubmitAsync(JrSxPerformanceDetails);
                 Status = JrSxPerformanceDetails.JrSxHeader.LocalStatusText;
                 // likely don't need to close the page here as the user may want to look at things.
@@ -707,8 +711,9 @@ namespace GARRILIX.ViewModels
 
         void RaiseApplicationNumberChanged()
         {
-            int dx = 1;
-            int.TryParse(ApplicationNumberText, out dx);
+            int dx;
+            if (!int.TryParse(ApplicationNumberText, out dx))
+                dx = 1;
             JrSxPerformanceDetails.JrSxSvc.CtxVisit = dx;
         }
 
