@@ -15,13 +15,16 @@ namespace GARRILIX.Tests
 {
     public class PerformancePageTests
     {
+        // OnNavigatedTo loads without IsBusy and sets Status last.
+        static bool Loaded(TestDevice device) => device.Top is SSPerformancePage && device.Idle && device.Vm<SSPerformancePageViewModel>().Status != null;
+
         static SSPerformancePageViewModel OpenNewReport(TestDevice device, string site)
         {
             device.Find<Button>("AddButton").SendClicked();
             Assert.True(TestDevice.Until(() => device.Top is PropertyListPage && device.Idle && device.Vm<PropertyListPageViewModel>().ContractSiteList.Count > 0));
             var sites = device.Vm<PropertyListPageViewModel>().ContractSiteList;
             device.Find<ListView>("ContractSiteListView").NotifyRowTapped(sites.IndexOf(sites.First(s => s.Site == site)), null);
-            Assert.True(TestDevice.Until(() => device.Top is SSPerformancePage && device.Idle));
+            Assert.True(TestDevice.Until(() => Loaded(device)));
             return device.Vm<SSPerformancePageViewModel>();
         }
 
@@ -101,7 +104,7 @@ namespace GARRILIX.Tests
         static JObject Store(TestDevice device) => System.IO.File.Exists(device.ApiStore) ? JObject.Parse(System.IO.File.ReadAllText(device.ApiStore)) : new JObject();
 
         [Fact]
-        public void PrimeServiceComesFromOperationRowsAndBuildsItsItems()
+        public async Task PrimeServiceComesFromOperationRowsAndBuildsItsItems()
         {
             using var device = new TestDevice();
             device.Start();
@@ -111,7 +114,7 @@ namespace GARRILIX.Tests
             PickService(device, "Snow Plowing");
             Assert.True(device.Find<Picker>("ResolvedServicePicker").IsVisible);
             Assert.Equal(50011, vm.SelectedResolvedService.CtxID);
-            Assert.Equal("Ice Melt", ContractServiceResourceRepository.GetContractServiceResourceAsync(50011, 102).Result.CatalogItem);
+            Assert.Equal("Ice Melt", (await ContractServiceResourceRepository.GetContractServiceResourceAsync(50011, 102)).CatalogItem);
             var pd = vm.JrSxPerformanceDetails;
             Assert.Equal(new[] { 201, 202 }, pd.TimesheetItems.Select(t => t.CatalogItemID));
             Assert.Equal(new[] { "Rock Salt", "Ice Melt" }, pd.MaterialItems.Select(m => m.CatalogItem));
@@ -282,7 +285,7 @@ namespace GARRILIX.Tests
 
             device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
             device.ButtonsIn("ContextMenu")[0].SendClicked();
-            Assert.True(TestDevice.Until(() => device.Top is SSPerformancePage && device.Idle));
+            Assert.True(TestDevice.Until(() => Loaded(device)));
             device.Find<Editor>("ExplanationEditor").Text = "Drifts at the loading dock";
             device.Find<Button>("DoneButton").SendClicked();
             Assert.True(TestDevice.Until(() => device.Top is SSListPage && device.Idle));
@@ -302,7 +305,7 @@ namespace GARRILIX.Tests
 
             device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
             device.ButtonsIn("ContextMenu")[0].SendClicked();
-            Assert.True(TestDevice.Until(() => device.Top is SSPerformancePage && device.Idle));
+            Assert.True(TestDevice.Until(() => Loaded(device)));
             var vm = device.Vm<SSPerformancePageViewModel>();
             Assert.Equal("Submitted", vm.Status);
             Assert.Equal("Snow Plowing", vm.SelectedService.Service);
