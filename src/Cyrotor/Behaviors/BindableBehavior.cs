@@ -24,7 +24,7 @@ namespace Cyrotor.Behaviors
 
         protected override void OnDetachingFrom(T view)
         {
-            ((BindableObject)view).BindingContextChanged -= OnBindingContextChanged;
+            view.BindingContextChanged -= OnBindingContextChanged;
         }
 
         void OnBindingContextChanged(object sender, EventArgs e)

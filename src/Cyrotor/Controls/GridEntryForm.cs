@@ -423,8 +423,6 @@ namespace Cyrotor.Controls
                 return;
             }
 
-            _gridForm = null;
-
             _gridForm = new Grid()
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand,

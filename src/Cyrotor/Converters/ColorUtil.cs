@@ -8,7 +8,7 @@ namespace Cyrotor.Converters
         public static Color ColorRefToColor(int cr)
         {
             Color foundColor = Color.Black;
-            uint a = ((uint)cr);
+            uint a = (uint)cr;
             // Convert the COLORREF value to a 32 bit ARGB value  
             if(a == 0)
                 return foundColor;
@@ -17,7 +17,7 @@ namespace Cyrotor.Converters
                 uint rd = (a & 0x00FF0000) >> (8 + 8);
                 uint gr = (a & 0x0000FF00);
                 uint bl = (a & 0x000000FF) << (8 + 8); 
-                uint aRGB = (uint)0xFF000000 | bl | gr | rd;
+                uint aRGB = 0xFF000000 | bl | gr | rd;
                 try
                 {
                     foundColor =  Color.FromUint(aRGB);

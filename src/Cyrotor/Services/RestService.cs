@@ -63,7 +63,6 @@ namespace Cyrotor.Services {
                 return result;
             }
             catch (Exception ex) {
-                string msg = ex.Message;
                 throw ex;
             }
         }

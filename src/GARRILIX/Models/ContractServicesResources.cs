@@ -175,8 +175,7 @@ namespace GARRILIX.Models
 
         public static async Task<System.Collections.Generic.List<IxFacilities>> GetContractServiceResourceFacilitiesAsync()
         {
-            System.Collections.Generic.List<IxFacilities> l = new System.Collections.Generic.List<IxFacilities>();
-            l = await ContractServiceResourceDB.SelectIxFacilitiesAsync();
+            System.Collections.Generic.List<IxFacilities> l = await ContractServiceResourceDB.SelectIxFacilitiesAsync();
             if (l.Count == 0)
                 l = await RefreshContractServiceResourceFacilitiesAsync();
             return l;

@@ -41,8 +41,7 @@ namespace GARRILIX.Models
     {
         public static async Task<System.Collections.Generic.List<Crewmember>> GetAllActiveCrewmembersAsync()
         {
-            System.Collections.Generic.List<Crewmember> l = new System.Collections.Generic.List<Crewmember>();
-            l = await CrewmembersDB.SelectCrewmembersAsync();
+            System.Collections.Generic.List<Crewmember> l = await CrewmembersDB.SelectCrewmembersAsync();
             if (l.Count == 0)
                 l = await RefreshActiveCrewmembersAsync();
             return l;
@@ -96,7 +95,6 @@ namespace GARRILIX.Models
                 }
                 catch (Exception ex) //must be primary key violation
                 {
-                    ex.Message.Contains("Constraint");
                     Logger.LogError("Could not add " + c.Tag + " - error received was " + ex.Message);
                 }
             }

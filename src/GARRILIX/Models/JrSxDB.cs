@@ -17,9 +17,7 @@ namespace GARRILIX.Models
         public static async Task<JrSx> SelectJrSxAsync(Int64 localJrID)
         {
             var sqlConn = DbService.GetAsyncConnection();
-            List<JrSx> rows = new List<JrSx>();
-
-            rows = await sqlConn.QueryAsync<JrSx>("SELECT * FROM JrSx WHERE LocalJrID = ?", localJrID);
+            List<JrSx> rows = await sqlConn.QueryAsync<JrSx>("SELECT * FROM JrSx WHERE LocalJrID = ?", localJrID);
             if (rows.Count > 0)
             {
                 return rows[0];
@@ -59,10 +57,8 @@ namespace GARRILIX.Models
         public static async Task<JrSxService> SelectJrSxServiceAsync(Int64 localJrID)
         {
             var sqlConn = DbService.GetAsyncConnection();
-            List<JrSxService> rows = new List<JrSxService>();
-
             string sql = "SELECT * FROM JrSxService WHERE LocalJrID = ?";
-            rows = await sqlConn.QueryAsync<JrSxService>(sql, localJrID);
+            List<JrSxService> rows = await sqlConn.QueryAsync<JrSxService>(sql, localJrID);
             if (rows.Count > 0)
             {
                 return rows[0];

@@ -395,7 +395,7 @@ namespace GARRILIX.Models
         {
             get
             {
-                return (this._IxFacilityID == null) ? 0 : this._IxFacilityID;
+                return this._IxFacilityID;
             }
             set { SetProperty(ref _IxFacilityID, value); }
         }

@@ -89,7 +89,7 @@ namespace GARRILIX.Models
                     await JrSxAPI.SubmitJrSxSubAsync(listJrSub);
                     if (pd.JrSxSvc.BillingType == BillingType.TMSvcLevel)
                     {
-                        pd.JrSxSvc.ServiceQty = subItem.Qty * (Decimal)subItem.CostMultiplier;
+                        pd.JrSxSvc.ServiceQty = subItem.Qty * subItem.CostMultiplier;
                         pd.JrSxSvc.ServiceBillingQty = pd.JrSxSvc.ServiceQty;
                     }
                 }
@@ -459,7 +459,7 @@ namespace GARRILIX.Models
             if (!App.AS.UserIsSubcontractor && pd.JrSxHeader.PerformedByPxID < 1)
             {
                 vr._success = false;
-                vr._message = vr._message += joinvalidation + "'Performed By' must be selected";
+                vr._message = vr._message + joinvalidation + "'Performed By' must be selected";
                 joinvalidation = " AND ";
             }
             if (pd.MaterialItems.Count > 0)

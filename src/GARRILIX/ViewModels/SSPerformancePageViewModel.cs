@@ -435,7 +435,7 @@ namespace GARRILIX.ViewModels
                 IxFacilities facility = FacilityList.FirstOrDefault(
                     f => f.IxFacilityID == JrSxPerformanceDetails.MaterialItems[0].IxFacilityID);
                 if (facility != null) {
-                    MaterialHeader=($"Material @ {facility.IxFacility}");
+                    MaterialHeader=$"Material @ {facility.IxFacility}";
                     MaterialHeaderColor=Color.Black;
                 }
             }
