@@ -259,7 +259,7 @@ namespace GARRILIX.Models
             {
                 if (App.AS.UserIsSubcontractor)
                 {
-                    if (r.CatalogItemCategoryID == 5)
+                    if (r.CatalogItemCategoryID == ContractServiceResource.SUBCONTRACT)
                     {
                         JrSxOperation op = new JrSxOperation()
                         {
@@ -333,7 +333,7 @@ namespace GARRILIX.Models
             // update quantity and operation in accordance with the change in the selected resource chargeTo ctx
             foreach (ContractServiceResource r in resourceList)
             {
-                if (r.CatalogItemCategoryID == 5 && App.AS.UserIsSubcontractor)
+                if (r.CatalogItemCategoryID == ContractServiceResource.SUBCONTRACT && App.AS.UserIsSubcontractor)
                 {
                     JrSxSub jrSxSub = new JrSxSub()
                     {
@@ -360,7 +360,7 @@ namespace GARRILIX.Models
                     }
                     pd.SubItems.Add(jrSxSub);
                 }
-                if (r.CatalogItemCategoryID == 2 && !App.AS.UserIsSubcontractor)
+                if (r.CatalogItemCategoryID == ContractServiceResource.LABOR && !App.AS.UserIsSubcontractor)
                 {
                     JrSxTimesheet jrSxTimesheet = new JrSxTimesheet()
                     {
@@ -380,7 +380,7 @@ namespace GARRILIX.Models
                     };
                     pd.TimesheetItems.Add(jrSxTimesheet);
                 }
-                if (r.CatalogItemCategoryID == 1)
+                if (r.CatalogItemCategoryID == ContractServiceResource.MATERIAL)
                 {
                     JrSxMaterial mx = new JrSxMaterial()
                     {
@@ -396,7 +396,7 @@ namespace GARRILIX.Models
                     };
                     pd.MaterialItems.Add(mx);
                 }
-                if (r.CatalogItemCategoryID == 3)
+                if (r.CatalogItemCategoryID == ContractServiceResource.EQUIPMENT)
                 {
                     JrSxEquipment jrSxEquipment = new JrSxEquipment()
                     {
@@ -413,7 +413,7 @@ namespace GARRILIX.Models
                     }
                     pd.EquipmentItems.Add(jrSxEquipment);
                 }
-                if (r.CatalogItemCategoryID == 6)
+                if (r.CatalogItemCategoryID == ContractServiceResource.MISC_FEE)
                 {
                     JrSxMisc jrSxMisc = new JrSxMisc()
                     {
