@@ -20,7 +20,7 @@ namespace Cyrotor.Helpers
 
         {
 
-            var cultureInfo = new System.Globalization.CultureInfo("en-US"); 
+            var cultureInfo = new CultureInfo("en-US"); 
 
             return dt.ToString("t", cultureInfo);
 

@@ -95,8 +95,8 @@ namespace GARRILIX.Models
     #region ContractServiceResourceRepository
     public static class ContractServiceResourceRepository
     {
-        static System.Collections.Generic.List<Models.ContractServiceResource> ListAllResources = new System.Collections.Generic.List<Models.ContractServiceResource>();
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> GetContractServiceResourcesAsync(int contractID)
+        static List<ContractServiceResource> ListAllResources = new List<ContractServiceResource>();
+        public static async Task<List<ContractServiceResource>> GetContractServiceResourcesAsync(int contractID)
         {
             if (ListAllResources.Count == 0)
                 ListAllResources = await ContractServiceResourceDB.SelectContractServiceResourcesAsync();
@@ -106,7 +106,7 @@ namespace GARRILIX.Models
                 return await GetContractServiceResourcesForUserByContractAsync(contractID);
 
         }
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> GetContractServiceResourcesForSubByContractAsync(int contractID)
+        public static async Task<List<ContractServiceResource>> GetContractServiceResourcesForSubByContractAsync(int contractID)
         {
             if (ListAllResources.Count == 0)
                 await RefreshContractServiceResourcesForSubAsync();
@@ -115,7 +115,7 @@ namespace GARRILIX.Models
 
         public static async Task RefreshContractServiceResourcesForSubAsync()
         {
-            System.Collections.Generic.List<Models.ContractServiceResource> listAllSubContractsResources = await ContractServiceResourceAPI.RetrieveContractServiceResourceForSubAsync(App.AS.UserID);
+            List<ContractServiceResource> listAllSubContractsResources = await ContractServiceResourceAPI.RetrieveContractServiceResourceForSubAsync(App.AS.UserID);
             if (listAllSubContractsResources.Count > 0)
             {
 
@@ -142,7 +142,7 @@ namespace GARRILIX.Models
                 ListAllResources = listAllSubContractsResources;
             }
         }
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> GetContractServiceResourcesForUserByContractAsync(int contractID)
+        public static async Task<List<ContractServiceResource>> GetContractServiceResourcesForUserByContractAsync(int contractID)
         {
             if (ListAllResources.Count == 0)
                 await RefreshContractServiceResourcesForUserAsync();
@@ -152,7 +152,7 @@ namespace GARRILIX.Models
 
         public static async Task RefreshContractServiceResourcesForUserAsync()
         {
-            System.Collections.Generic.List<Models.ContractServiceResource> listAllSubContractsResources = await ContractServiceResourceAPI.RetrieveContractServiceResourceForUserAsync(App.AS.UserID);
+            List<ContractServiceResource> listAllSubContractsResources = await ContractServiceResourceAPI.RetrieveContractServiceResourceForUserAsync(App.AS.UserID);
             if (listAllSubContractsResources.Count > 0)
             {
 
@@ -173,17 +173,17 @@ namespace GARRILIX.Models
             return ListAllResources.FirstOrDefault(x => x.CtxID == ctxID && x.CatalogItemID == catalogItemID);
         }
 
-        public static async Task<System.Collections.Generic.List<IxFacilities>> GetContractServiceResourceFacilitiesAsync()
+        public static async Task<List<IxFacilities>> GetContractServiceResourceFacilitiesAsync()
         {
-            System.Collections.Generic.List<IxFacilities> l = await ContractServiceResourceDB.SelectIxFacilitiesAsync();
+            List<IxFacilities> l = await ContractServiceResourceDB.SelectIxFacilitiesAsync();
             if (l.Count == 0)
                 l = await RefreshContractServiceResourceFacilitiesAsync();
             return l;
         }
 
-        public static async Task<System.Collections.Generic.List<IxFacilities>> RefreshContractServiceResourceFacilitiesAsync()
+        public static async Task<List<IxFacilities>> RefreshContractServiceResourceFacilitiesAsync()
         {
-            System.Collections.Generic.List<IxFacilities> l = await ContractServiceResourceAPI.RetrieveContractServiceResourceFacilitiesAsync(App.AS.UserID);
+            List<IxFacilities> l = await ContractServiceResourceAPI.RetrieveContractServiceResourceFacilitiesAsync(App.AS.UserID);
             await ContractServiceResourceDB.DeleteIxFacilitiesAsync();
             await ContractServiceResourceDB.InsertIxFacilitiesAsync(l);
             return l;
@@ -194,34 +194,34 @@ namespace GARRILIX.Models
 
     class ContractServiceResourceAPI
     {
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> RetrieveContractServiceResourceForUserAsync(int userID)
+        public static async Task<List<ContractServiceResource>> RetrieveContractServiceResourceForUserAsync(int userID)
         {
             Logger.LogInfo("Performing RetrieveContractServiceResourceForUser");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_ContractServiceResource/User/{0}", userID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<ContractServiceResource>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<ContractServiceResource>>(serviceStatusJson);
         }
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> RetrieveContractServiceResourceForSubAsync(int xoID)
+        public static async Task<List<ContractServiceResource>> RetrieveContractServiceResourceForSubAsync(int xoID)
         {
             Logger.LogInfo("Performing RetrieveContractServiceResourceForSub");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_ContractServiceResource/Sub/{0}", xoID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<ContractServiceResource>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<ContractServiceResource>>(serviceStatusJson);
         }
 
-        public static async Task<System.Collections.Generic.List<IxFacilities>> RetrieveContractServiceResourceFacilitiesAsync(int userID)
+        public static async Task<List<IxFacilities>> RetrieveContractServiceResourceFacilitiesAsync(int userID)
         {
             Logger.LogInfo("Performing RetrieveContractServiceResourceFacilitiesAsync");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_ContractServiceResource/Facilities/{0}", userID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<IxFacilities>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<IxFacilities>>(serviceStatusJson);
         }
     }
     public static class ContractServiceResourceDB
     {
-        public static async Task<System.Collections.Generic.List<ContractServiceResource>> SelectContractServiceResourcesAsync()
+        public static async Task<List<ContractServiceResource>> SelectContractServiceResourcesAsync()
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
-            return await dbAsync.QueryAsync<Models.ContractServiceResource>("SELECT * FROM ContractServiceResource");
+            return await dbAsync.QueryAsync<ContractServiceResource>("SELECT * FROM ContractServiceResource");
         }
-        public static async Task<int> InsertContractServiceResourceAsync(System.Collections.Generic.List<ContractServiceResource> listContractServiceResource)
+        public static async Task<int> InsertContractServiceResourceAsync(List<ContractServiceResource> listContractServiceResource)
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
             return await dbAsync.InsertAllAsync(listContractServiceResource);
@@ -233,12 +233,12 @@ namespace GARRILIX.Models
         }
 
 
-        public static async Task<System.Collections.Generic.List<Models.IxFacilities>> SelectIxFacilitiesAsync()
+        public static async Task<List<IxFacilities>> SelectIxFacilitiesAsync()
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
-            return await dbAsync.QueryAsync<Models.IxFacilities>("SELECT * FROM IxFacilities");
+            return await dbAsync.QueryAsync<IxFacilities>("SELECT * FROM IxFacilities");
         }
-        public static async Task<int> InsertIxFacilitiesAsync(System.Collections.Generic.List<Models.IxFacilities> listIxFacilities)
+        public static async Task<int> InsertIxFacilitiesAsync(List<IxFacilities> listIxFacilities)
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
             return await dbAsync.InsertAllAsync(listIxFacilities);

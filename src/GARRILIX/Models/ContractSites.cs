@@ -77,8 +77,8 @@ namespace GARRILIX.Models
     #region ContractSiteRepository
     public static class ContractSitesRepository
     {
-        static System.Collections.Generic.List<ContractSite> ListContractSite = new System.Collections.Generic.List<ContractSite>();
-        public static async Task<System.Collections.Generic.List<ContractSite>> GetContractSitesAsync()
+        static List<ContractSite> ListContractSite = new List<ContractSite>();
+        public static async Task<List<ContractSite>> GetContractSitesAsync()
         {
             if (ListContractSite.Count == 0)
                 ListContractSite = await ContractSiteDB.SelectContractSitesAsync();
@@ -87,9 +87,9 @@ namespace GARRILIX.Models
 
             return ListContractSite;
         }
-        public static async Task<System.Collections.Generic.List<ContractSite>> RefreshContractSitesAsync()
+        public static async Task<List<ContractSite>> RefreshContractSitesAsync()
         {
-            System.Collections.Generic.List<ContractSite> listContractSite;
+            List<ContractSite> listContractSite;
             if (App.AS.UserIsSubcontractor)
                 listContractSite = await ContractSiteAPI.RetrieveContractSiteForSubAsync(App.AS.UserID);
             else
@@ -110,17 +110,17 @@ namespace GARRILIX.Models
     #region ContractSiteAPI
     public static class ContractSiteAPI
     {
-        public static async Task<System.Collections.Generic.List<ContractSite>> RetrieveContractSiteForUserAsync(int userID)
+        public static async Task<List<ContractSite>> RetrieveContractSiteForUserAsync(int userID)
         {
             Logger.LogInfo("Performing RetrieveContractSiteForUser");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_ContractSite/User/{0}", userID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<ContractSite>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<ContractSite>>(serviceStatusJson);
         }
-        public static async Task<System.Collections.Generic.List<ContractSite>> RetrieveContractSiteForSubAsync(int xoID)
+        public static async Task<List<ContractSite>> RetrieveContractSiteForSubAsync(int xoID)
         {
             Logger.LogInfo("Performing RetrieveContractSiteForSub");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_ContractSite/Sub/{0}", xoID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<ContractSite>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<ContractSite>>(serviceStatusJson);
         }
     }
     #endregion ContractSiteAPI
@@ -129,12 +129,12 @@ namespace GARRILIX.Models
     #region ContractSiteDB
     public static class ContractSiteDB    //use for ContractSites
     {
-        public static async Task<System.Collections.Generic.List<ContractSite>> SelectContractSitesAsync()
+        public static async Task<List<ContractSite>> SelectContractSitesAsync()
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
-            return await dbAsync.QueryAsync<Models.ContractSite>("SELECT * FROM ContractSite ORDER BY Site");
+            return await dbAsync.QueryAsync<ContractSite>("SELECT * FROM ContractSite ORDER BY Site");
         }
-        public static async Task<int> InsertContractSitesAsync(System.Collections.Generic.List<ContractSite> contractSites)
+        public static async Task<int> InsertContractSitesAsync(List<ContractSite> contractSites)
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
             return await dbAsync.InsertAllAsync(contractSites);

@@ -39,17 +39,17 @@ namespace GARRILIX.Models
     #region CrewmemberRepository
     public static class CrewmemberRepository
     {
-        public static async Task<System.Collections.Generic.List<Crewmember>> GetAllActiveCrewmembersAsync()
+        public static async Task<List<Crewmember>> GetAllActiveCrewmembersAsync()
         {
-            System.Collections.Generic.List<Crewmember> l = await CrewmembersDB.SelectCrewmembersAsync();
+            List<Crewmember> l = await CrewmembersDB.SelectCrewmembersAsync();
             if (l.Count == 0)
                 l = await RefreshActiveCrewmembersAsync();
             return l;
         }
-        public static async Task<System.Collections.Generic.List<Crewmember>> RefreshActiveCrewmembersAsync()
+        public static async Task<List<Crewmember>> RefreshActiveCrewmembersAsync()
         {
 
-            System.Collections.Generic.List<Crewmember> listCm= await CrewmembersAPI.RetrieveActiveCrewmembersForUserAsync(App.AS.UserID);
+            List<Crewmember> listCm= await CrewmembersAPI.RetrieveActiveCrewmembersForUserAsync(App.AS.UserID);
             if (listCm.Count > 0)
             {
                 await CrewmembersDB.DeleteCrewmembersAsync();
@@ -64,11 +64,11 @@ namespace GARRILIX.Models
     public static class CrewmembersAPI
     {
         #region APIRetrievals
-        public static async Task<System.Collections.Generic.List<Crewmember>> RetrieveActiveCrewmembersForUserAsync(int userID)
+        public static async Task<List<Crewmember>> RetrieveActiveCrewmembersForUserAsync(int userID)
         {
             Logger.LogInfo("Performing RetrieveActiveCrewmembersForUserAsync");
             string serviceStatusJson = await RestService.GetREST(string.Format("CIS_Crewmembers/Snow/{0}", userID), "");
-            return JsonConvert.DeserializeObject<System.Collections.Generic.List<Crewmember>>(serviceStatusJson);
+            return JsonConvert.DeserializeObject<List<Crewmember>>(serviceStatusJson);
         }
         #endregion APIRetrievals
 
@@ -79,12 +79,12 @@ namespace GARRILIX.Models
 
     class CrewmembersDB //use for Personnel
     {
-        public static async Task<System.Collections.Generic.List<Crewmember>> SelectCrewmembersAsync()
+        public static async Task<List<Crewmember>> SelectCrewmembersAsync()
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
-            return await dbAsync.QueryAsync<Models.Crewmember>("SELECT * FROM Crewmember ORDER BY Tag");
+            return await dbAsync.QueryAsync<Crewmember>("SELECT * FROM Crewmember ORDER BY Tag");
         }
-        public static async Task<int> InsertCrewmembersAsync(System.Collections.Generic.List<Crewmember> crewmembers)
+        public static async Task<int> InsertCrewmembersAsync(List<Crewmember> crewmembers)
         {
             SQLiteAsyncConnection dbAsync = DbService.GetAsyncConnection();
             foreach (Crewmember c in crewmembers)

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using GARRILIX.Models;
+
 namespace GARRILIX.ViewModels
 {
     public class ContractService
@@ -13,20 +16,20 @@ namespace GARRILIX.ViewModels
     }
     public class CtxServiceAndResources
     {
-        public CtxServiceAndResources(Models.ContractServiceResource csr, System.Collections.Generic.IEnumerable<Models.ContractServiceResource> rsx)
+        public CtxServiceAndResources(ContractServiceResource csr, IEnumerable<ContractServiceResource> rsx)
         {
             Csr = csr;
             this.CtxID = csr.CtxID;
             this.CtxService = csr.CtxDescription;
-            this.ResourceList = new System.Collections.Generic.List<Models.ContractServiceResource>();
-            foreach (Models.ContractServiceResource r in rsx)
+            this.ResourceList = new List<ContractServiceResource>();
+            foreach (ContractServiceResource r in rsx)
             {
                 this.ResourceList.Add(r);
             }
         }
-        private Models.ContractServiceResource Csr { get; set; }
+        private ContractServiceResource Csr { get; set; }
         public int CtxID { get; set; }
         public string CtxService { get; set; }
-        public System.Collections.Generic.List<Models.ContractServiceResource> ResourceList { get; set; }
+        public List<ContractServiceResource> ResourceList { get; set; }
     }
 }
