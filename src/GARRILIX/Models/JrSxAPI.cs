@@ -8,7 +8,7 @@ using Cyrotor.Services;
 
 namespace GARRILIX.Models
 {
-    public class JrSxSubmitResonse
+    public class JrSxSubmitResponse
     {
         public Int32 JrID { get; set; }
         public string Status { get; set; }
@@ -18,7 +18,7 @@ namespace GARRILIX.Models
     class JrSxAPI
     {
         #region end point methods
-        public static async Task<JrSxSubmitResonse> SubmitJrSxAsync(JrSx jrsx)
+        public static async Task<JrSxSubmitResponse> SubmitJrSxAsync(JrSx jrsx)
         {
             // Transmit JrSx
             string rsp = await RestService.PostByRouteREST("CIS_JrSx", jrsx);
@@ -26,7 +26,7 @@ namespace GARRILIX.Models
                 throw new Exception("Submit Job Report did not receive expected response!!");
 
             Logger.LogInfo("Submited Job Report Result - " + rsp);
-            JrSxSubmitResonse jrRsp = JsonConvert.DeserializeObject<JrSxSubmitResonse>(rsp);
+            JrSxSubmitResponse jrRsp = JsonConvert.DeserializeObject<JrSxSubmitResponse>(rsp);
             if (jrRsp == null)
                 throw new Exception("Could not understand Submit Job Report response!!  jrRsp is NULL");
 

@@ -71,7 +71,7 @@ namespace GARRILIX.Models
 
         public static async Task SubmitAsync(JrSxPerformanceDetails pd)
         {
-            JrSxSubmitResonse submitResponse = await JrSxAPI.SubmitJrSxAsync(pd.JrSxHeader);
+            JrSxSubmitResponse submitResponse = await JrSxAPI.SubmitJrSxAsync(pd.JrSxHeader);
             if (submitResponse.Status == "Accepted" && submitResponse.JrID > 0)
             {
                 pd.JrSxSvc.JrID = submitResponse.JrID;
