@@ -60,21 +60,21 @@ namespace Cyrotor.Controls
             _timePicker.PropertyChanged += _timePicker_PropertyChanged;
 
 
-            var Grid = new Grid();
-            Grid.RowDefinitions.Add(new RowDefinition
+            var grid = new Grid();
+            grid.RowDefinitions.Add(new RowDefinition
             {
                 Height = GridLength.Auto
             });
-            Grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
+            grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
 
 
             // Label and picker share cell 0,0; the label, added last, draws on top, and only one
             // of them is visible at a time.
-            Grid.Children.Add(_timePicker, 0, 0);
-            Grid.Children.Add(_timeLabelEx, 0, 0);
+            grid.Children.Add(_timePicker, 0, 0);
+            grid.Children.Add(_timeLabelEx, 0, 0);
 
 
-            Content = Grid;
+            Content = grid;
         }
 
         private void _timePicker_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
