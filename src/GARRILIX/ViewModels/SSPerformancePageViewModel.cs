@@ -711,17 +711,17 @@ namespace GARRILIX.ViewModels
 
         void RaiseApplicationNumberChanged()
         {
-            int dx;
-            if (!int.TryParse(ApplicationNumberText, out dx))
-                dx = 1;
-            JrSxPerformanceDetails.JrSxSvc.CtxVisit = dx;
+            int applicationNumber;
+            if (!int.TryParse(ApplicationNumberText, out applicationNumber))
+                applicationNumber = 1;
+            JrSxPerformanceDetails.JrSxSvc.CtxVisit = applicationNumber;
         }
 
         void RaiseMiscQtyChanged()
         {
-            decimal dx = 0.0M;
-            decimal.TryParse(MiscQtyText, out dx);
-            JrSxRepository.SetMiscQty(JrSxPerformanceDetails, dx);
+            decimal qty = 0.0M;
+            decimal.TryParse(MiscQtyText, out qty);
+            JrSxRepository.SetMiscQty(JrSxPerformanceDetails, qty);
         }
 
         void RaiseExplanationChanged()
@@ -736,9 +736,9 @@ namespace GARRILIX.ViewModels
 
         void RaiseCrewSizeChanged()
         {
-            int cs = 0;
-            int.TryParse(CrewSizeText, out cs);
-            JrSxRepository.SetSubcontractCrewSize(JrSxPerformanceDetails, cs);
+            int crewSize = 0;
+            int.TryParse(CrewSizeText, out crewSize);
+            JrSxRepository.SetSubcontractCrewSize(JrSxPerformanceDetails, crewSize);
             UpdateExtendedTime();
         }
 
