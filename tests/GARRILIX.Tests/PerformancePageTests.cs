@@ -319,6 +319,32 @@ namespace GARRILIX.Tests
         }
 
         [Fact]
+        public void ViewReopensAReportOnItsServicesSecondChargeTo()
+        {
+            using var device = new TestDevice();
+            device.Start();
+            OpenNewReport(device, "Maple Plaza");
+            PickService(device, "Snow Plowing");
+            device.Find<Picker>("ResolvedServicePicker").SelectedIndex = 1;
+            PickPerformedBy(device, "Employee", "Alex Driver (E-11)");
+            device.Find<TimePickerEx>("StartTimePicker").TimeValue = new TimeSpan(7, 0, 0);
+            device.Find<TimePickerEx>("StopTimePicker").TimeValue = new TimeSpan(8, 30, 0);
+            device.Find<Button>("DoneButton").SendClicked();
+            Assert.True(TestDevice.Until(() => device.Top is SSListPage && device.Idle));
+
+            device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
+            device.ButtonsIn("ContextMenu")[0].SendClicked();
+            Assert.True(TestDevice.Until(() => Loaded(device)));
+            var vm = device.Vm<SSPerformancePageViewModel>();
+            Assert.Equal(50014, vm.SelectedResolvedService.CtxID);
+            Assert.Equal(50014, vm.JrSxPerformanceDetails.JrSxSvc.CtxID);
+            Assert.Equal("Plow with truck", vm.SelectedOperation.Name);
+            Assert.Equal(201, vm.JrSxPerformanceDetails.TimesheetItems.Single().CatalogItemID);
+            Assert.Equal(new TimeSpan(8, 30, 0), vm.StopTime);
+            Assert.Empty(vm.JrSxPerformanceDetails.MaterialItems);
+        }
+
+        [Fact]
         public void SubmitWithoutPerformedByShowsTheValidationAndPostsNothing()
         {
             using var device = new TestDevice();

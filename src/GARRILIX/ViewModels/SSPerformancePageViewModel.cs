@@ -953,7 +953,8 @@ namespace GARRILIX.ViewModels
                 }
                 if (ResolvedServicesList.Count>0)
                 {
-                    SelectedResolvedService=ResolvedServicesList[0];
+                    SelectedResolvedService=ResolvedServicesList.FirstOrDefault(
+                        rs=>rs.CtxID==JrSxPerformanceDetails.JrSxSvc?.CtxID) ?? ResolvedServicesList[0];
                 }
                 RaisePropertyChanged(nameof(this.ShowResolvedServiceSelector));
             }
