@@ -28,6 +28,14 @@ namespace GARRILIX.Tests
             return device.Vm<SSPerformancePageViewModel>();
         }
 
+        static SSPerformancePageViewModel ViewFirstReport(TestDevice device)
+        {
+            device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
+            device.ButtonsIn("ContextMenu")[0].SendClicked();
+            Assert.True(TestDevice.Until(() => Loaded(device)));
+            return device.Vm<SSPerformancePageViewModel>();
+        }
+
         static void PickService(TestDevice device, string service)
         {
             var picker = device.Find<Picker>("ServicePicker");
@@ -283,9 +291,7 @@ namespace GARRILIX.Tests
             Assert.Equal(7, device.RowsOf(report.LocalJrID));
             Assert.Contains("Snow Plowing", report.PerformedByTag);
 
-            device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
-            device.ButtonsIn("ContextMenu")[0].SendClicked();
-            Assert.True(TestDevice.Until(() => Loaded(device)));
+            ViewFirstReport(device);
             device.Find<Editor>("ExplanationEditor").Text = "Drifts at the loading dock";
             device.Find<Button>("DoneButton").SendClicked();
             Assert.True(TestDevice.Until(() => device.Top is SSListPage && device.Idle));
@@ -303,10 +309,7 @@ namespace GARRILIX.Tests
             device.SeedReport(1, DateTime.Now.AddHours(-1), AppSettings._JrSxSubmitted);
             device.Start();
 
-            device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
-            device.ButtonsIn("ContextMenu")[0].SendClicked();
-            Assert.True(TestDevice.Until(() => Loaded(device)));
-            var vm = device.Vm<SSPerformancePageViewModel>();
+            var vm = ViewFirstReport(device);
             Assert.Equal("Submitted", vm.Status);
             Assert.Equal("Snow Plowing", vm.SelectedService.Service);
             Assert.Equal(101, vm.JrSxPerformanceDetails.MaterialItems.Single().CatalogItemID);
@@ -332,10 +335,7 @@ namespace GARRILIX.Tests
             device.Find<Button>("DoneButton").SendClicked();
             Assert.True(TestDevice.Until(() => device.Top is SSListPage && device.Idle));
 
-            device.Find<ListView>("JrSxListView").NotifyRowTapped(0, null);
-            device.ButtonsIn("ContextMenu")[0].SendClicked();
-            Assert.True(TestDevice.Until(() => Loaded(device)));
-            var vm = device.Vm<SSPerformancePageViewModel>();
+            var vm = ViewFirstReport(device);
             Assert.Equal(50014, vm.SelectedResolvedService.CtxID);
             Assert.Equal(50014, vm.JrSxPerformanceDetails.JrSxSvc.CtxID);
             Assert.Equal("Plow with truck", vm.SelectedOperation.Name);
